@@ -211,7 +211,7 @@ namespace TelmeRa.MasterOfDisguise
         {
             // Null-conditional because Awake might not have got as far as creating the Harmony
             // instance.
-            _harmony?.UnpatchSelf();
+            _harmony?.UnpatchAll(Guid);
         }
 
         internal static void Log(string msg) => Instance?.Logger.LogInfo(msg);

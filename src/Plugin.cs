@@ -445,7 +445,7 @@ namespace TelmeRa.MasterOfDisguise {
             else if (Plugin.Scope.Value == DisguiseScope.Creature) {
                 sb.Append("\nFools: ").Append(Disguise.JoinNames(trophy));
             }
-            else if (Plugin.Scope.Value == DisguiseScope.FellowType) {
+            else if (Plugin.Scope.Value == DisguiseScope.Allies) {
                 sb.Append("\nFools: ").Append(string.Join(", ", Disguise.Fmt(Disguise.AlliesOf(trophy.Factions))));
             }
             else {
