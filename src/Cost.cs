@@ -75,8 +75,8 @@ namespace TelmeRa.MasterOfDisguise
             if (s_usedFor != trophy)
             {
                 Save(player);
-                s_usedFor = trophy;
                 s_used = UsedSeconds(player, trophy);
+                s_usedFor = trophy;
             }
 
             var lifetime = LifetimeSeconds(trophy);
