@@ -25,8 +25,6 @@ namespace UnityEngine
         public static Vector3 right => new Vector3(1f, 0f, 0f);
         public static Vector3 forward => new Vector3(0f, 0f, 1f);
 
-        public float magnitude => MathF.Sqrt(x * x + y * y + z * z);
-
         public static Vector3 operator +(Vector3 a, Vector3 b)
         {
             return new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
@@ -43,11 +41,6 @@ namespace UnityEngine
         }
 
         public static Vector3 operator *(Vector3 a, float d)
-        {
-            return new Vector3(a.x * d, a.y * d, a.z * d);
-        }
-
-        public static Vector3 operator *(float d, Vector3 a)
         {
             return new Vector3(a.x * d, a.y * d, a.z * d);
         }
@@ -80,11 +73,6 @@ namespace UnityEngine
         public static Vector3 Scale(Vector3 a, Vector3 b)
         {
             return new Vector3(a.x * b.x, a.y * b.y, a.z * b.z);
-        }
-
-        public static float Distance(Vector3 a, Vector3 b)
-        {
-            return (a - b).magnitude;
         }
 
         public override string ToString()
@@ -120,10 +108,6 @@ namespace UnityEngine
             return new Vector3(v.x, v.y, v.z);
         }
 
-        public static implicit operator Vector4(Vector3 v)
-        {
-            return new Vector4(v.x, v.y, v.z, 0f);
-        }
     }
 
     public struct Quaternion
@@ -145,11 +129,7 @@ namespace UnityEngine
 
         public static Quaternion AngleAxis(float angle, Vector3 axis)
         {
-            float length = axis.magnitude;
-            if (length < 1e-20f)
-            {
-                return identity;
-            }
+            float length = MathF.Sqrt(axis.x * axis.x + axis.y * axis.y + axis.z * axis.z);
             float half = angle * Mathf.Deg2Rad * 0.5f;
             float s = MathF.Sin(half) / length;
             return new Quaternion(axis.x * s, axis.y * s, axis.z * s, MathF.Cos(half));
@@ -414,18 +394,6 @@ namespace UnityEngine
                 m20 * p.x + m21 * p.y + m22 * p.z + m23);
         }
 
-        /// Full projective version; for affine matrices w is 1 and this equals MultiplyPoint3x4.
-        public Vector3 MultiplyPoint(Vector3 p)
-        {
-            Vector3 r = MultiplyPoint3x4(p);
-            float w = m30 * p.x + m31 * p.y + m32 * p.z + m33;
-            if (w == 1f || w == 0f)
-            {
-                return r;
-            }
-            return r / w;
-        }
-
         private static float ColumnLength(float a, float b, float c)
         {
             return MathF.Sqrt(a * a + b * b + c * c);
@@ -506,19 +474,9 @@ namespace UnityEngine
             return a > b ? a : b;
         }
 
-        public static float Min(float a, float b)
-        {
-            return a < b ? a : b;
-        }
-
         public static int Min(int a, int b)
         {
             return a < b ? a : b;
-        }
-
-        public static float Abs(float f)
-        {
-            return MathF.Abs(f);
         }
 
         public static float Clamp(float value, float min, float max)
@@ -530,29 +488,9 @@ namespace UnityEngine
             return value > max ? max : value;
         }
 
-        public static int Clamp(int value, int min, int max)
-        {
-            if (value < min)
-            {
-                return min;
-            }
-            return value > max ? max : value;
-        }
-
         public static int CeilToInt(float f)
         {
             return (int)MathF.Ceiling(f);
-        }
-
-        /// Halves go to the even neighbour, as Unity's Math.Round-based version does.
-        public static int RoundToInt(float f)
-        {
-            return (int)MathF.Round(f);
-        }
-
-        public static bool Approximately(float a, float b)
-        {
-            return MathF.Abs(b - a) < MathF.Max(1e-6f * MathF.Max(MathF.Abs(a), MathF.Abs(b)), 1e-5f);
         }
     }
 

@@ -10,7 +10,6 @@ namespace UnityEngine
     public enum FindObjectsSortMode
     {
         None,
-        InstanceID,
     }
 
     public class Object
@@ -61,11 +60,6 @@ namespace UnityEngine
         public override int GetHashCode()
         {
             return _id;
-        }
-
-        public override string ToString()
-        {
-            return name + " (" + GetType().Name + ")";
         }
 
         public static GameObject Instantiate(GameObject original)

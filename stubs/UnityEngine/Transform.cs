@@ -16,7 +16,6 @@ namespace UnityEngine
         public Transform parent
         {
             get { return _parent; }
-            set { SetParent(value, true); }
         }
 
         public int childCount
@@ -27,11 +26,6 @@ namespace UnityEngine
         public Transform GetChild(int index)
         {
             return _children[index];
-        }
-
-        public void SetParent(Transform parent)
-        {
-            SetParent(parent, true);
         }
 
         /// With worldPositionStays the object keeps where it is in the world; without, it keeps
