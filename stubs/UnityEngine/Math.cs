@@ -107,7 +107,6 @@ namespace UnityEngine
         {
             return new Vector3(v.x, v.y, v.z);
         }
-
     }
 
     public struct Quaternion
@@ -224,11 +223,6 @@ namespace UnityEngine
             }
         }
 
-        public override string ToString()
-        {
-            return "(" + Format(x) + ", " + Format(y) + ", " + Format(z) + ", " + Format(w) + ")";
-        }
-
         /// Adding 360 to a tiny negative rounds to exactly 360 in float, hence the second check.
         private static float WrapDegrees(float degrees)
         {
@@ -242,12 +236,6 @@ namespace UnityEngine
                 wrapped -= 360f;
             }
             return wrapped;
-        }
-
-        private static string Format(float value)
-        {
-            string text = value.ToString("0.###", CultureInfo.InvariantCulture);
-            return text == "-0" ? "0" : text;
         }
     }
 
