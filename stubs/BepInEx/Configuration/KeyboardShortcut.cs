@@ -20,11 +20,6 @@ namespace BepInEx.Configuration
 
         public KeyCode MainKey { get; }
 
-        public IEnumerable<KeyCode> Modifiers
-        {
-            get { return _modifiers; }
-        }
-
         /// Keys the shortcut doesn't name don't stop it: a plain arrow still fires while Shift is held.
         public bool IsDown()
         {
