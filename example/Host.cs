@@ -56,6 +56,8 @@ namespace Example
         private GameObject _world;
         private GameObject _menu;
         private bool _quit;
+        /// Whether the inventory was open before "inventory" opened it for a frame.
+        private bool _wasOpen;
 
         public Host(string configPath)
         {
@@ -354,8 +356,6 @@ namespace Example
                     return false;
             }
         }
-
-        private bool _wasOpen;
 
         private void Menu()
         {
