@@ -280,7 +280,7 @@ namespace TelmeRa.MasterOfDisguise
             part.AddComponent<MeshRenderer>().sharedMaterials = materials;
         }
 
-        // How the whole prefab's extent compares with the part under its attach point.
+        // How the part under its attach point compares with the whole prefab's extent.
         // Only ratios clearly below 1 are used; anything else counts as 1.
         static float GroundRatio(GameObject prefab, Transform attach)
         {
@@ -293,7 +293,7 @@ namespace TelmeRa.MasterOfDisguise
                 // If either extent is close to zero, the ratio would be meaningless or would
                 // divide by zero, so the size is left as it is.
                 if (full <= 0.001f || worn <= 0.001f) return 1f;
-                float r = full / worn;
+                float r = worn / full;
 
                 // A ratio of 0.95 or more is treated as 1, so a trophy whose attach part already
                 // covers nearly the whole prefab is not shrunk for a tiny difference.

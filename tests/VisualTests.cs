@@ -30,6 +30,16 @@ namespace MasterOfDisguise.Tests
         }
 
         [Fact]
+        public void TrophyIsShrunkToItsAttachPartsShareOfThePrefab()
+        {
+            using var session = new Session();
+            var prefab = ObjectDB.instance.GetItemPrefab("TrophyGreydwarf");
+            prefab.AddComponent<MeshFilter>().sharedMesh = new Mesh { bounds = new Bounds(Vector3.zero, new Vector3(0.8f, 0.3f, 0.25f)) };
+            prefab.AddComponent<MeshRenderer>();
+            Assert.Contains("size 0.2 m", session.Run("hover TrophyGreydwarf", "key Y", "look"));
+        }
+
+        [Fact]
         public void FitMadeInFitModeIsSavedToTheFileAndLoadedAgain()
         {
             string[] fits;
