@@ -72,7 +72,7 @@ namespace TelmeRa.MasterOfDisguise {
             // is disguised as, so they see what they will look like in game.
             var player = vis.GetComponent<Player>();
             string worn = null;
-            if (player != null) player.m_customData.TryGetValue("TelmeRa.MasterOfDisguise.Trophy", out worn);
+            if (player != null) player.m_customData.TryGetValue(Disguise.SaveKey, out worn);
 
             // The trophy is hidden when nothing is worn, when the worn trophy is skipped, or when
             // the character no longer has it.
@@ -137,7 +137,7 @@ namespace TelmeRa.MasterOfDisguise {
             var player = preview.GetComponent<Player>();
             s_index = 0;
             string saved;
-            if (player != null && player.m_customData.TryGetValue("TelmeRa.MasterOfDisguise.Trophy", out saved)) {
+            if (player != null && player.m_customData.TryGetValue(Disguise.SaveKey, out saved)) {
                 // The session opens on the trophy the character is wearing, if it is in the list.
                 // Otherwise it opens on the first trophy.
                 int found = s_trophies.FindIndex(t => t.Key == saved);
@@ -282,12 +282,12 @@ namespace TelmeRa.MasterOfDisguise {
             try { s_box?.Invoke(null, new object[] { rect, text }); } catch { }
         }
 
-        private static readonly BepInEx.Configuration.KeyboardShortcut PrevKey = new BepInEx.Configuration.KeyboardShortcut(KeyCode.Comma);
-        private static readonly BepInEx.Configuration.KeyboardShortcut NextKey = new BepInEx.Configuration.KeyboardShortcut(KeyCode.Period);
-        private static readonly BepInEx.Configuration.KeyboardShortcut TurnLeft = new BepInEx.Configuration.KeyboardShortcut(KeyCode.Q);
-        private static readonly BepInEx.Configuration.KeyboardShortcut TurnRight = new BepInEx.Configuration.KeyboardShortcut(KeyCode.E);
-        private static readonly BepInEx.Configuration.KeyboardShortcut SkipKey = new BepInEx.Configuration.KeyboardShortcut(KeyCode.Delete);
-        private static readonly BepInEx.Configuration.KeyboardShortcut RefKey = new BepInEx.Configuration.KeyboardShortcut(KeyCode.R);
+        private static readonly KeyboardShortcut PrevKey = new KeyboardShortcut(KeyCode.Comma);
+        private static readonly KeyboardShortcut NextKey = new KeyboardShortcut(KeyCode.Period);
+        private static readonly KeyboardShortcut TurnLeft = new KeyboardShortcut(KeyCode.Q);
+        private static readonly KeyboardShortcut TurnRight = new KeyboardShortcut(KeyCode.E);
+        private static readonly KeyboardShortcut SkipKey = new KeyboardShortcut(KeyCode.Delete);
+        private static readonly KeyboardShortcut RefKey = new KeyboardShortcut(KeyCode.R);
         private static bool s_showRef = true;
         private static readonly AccessTools.FieldRef<FejdStartup, GameObject> PlayerInstance =
             AccessTools.FieldRefAccess<FejdStartup, GameObject>("m_playerInstance");
