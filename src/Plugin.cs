@@ -87,9 +87,7 @@ namespace TelmeRa.MasterOfDisguise
             BossFoolsAll = Config.Bind("1 - General", "Boss trophies fool their biome", true,
                 "Wearing a boss trophy makes every creature in that boss's biome friendly, whatever its faction. " +
                 "It does nothing in other biomes. Bosses themselves are never fooled.");
-            BossBiomeMap = Config.Bind("1 - General", "Boss trophy biomes",
-                "TrophyEikthyr:Meadows, TrophyTheElder:BlackForest, TrophyBonemass:Swamp, TrophyDragonQueen:Mountain, " +
-                "TrophyGoblinKing:Plains, TrophySeekerQueen:Mistlands, TrophyFader:AshLands",
+            BossBiomeMap = Config.Bind("1 - General", "Boss trophy biomes", BossBiomes.DefaultMap,
                 "Which biome each boss trophy rules, as Trophy:Biome pairs. Add the Deep North boss or " +
                 "modded bosses here (the log lists every boss trophy found). " +
                 "Biomes: Meadows, BlackForest, Swamp, Mountain, Plains, Mistlands, AshLands, DeepNorth, Ocean.");
