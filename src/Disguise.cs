@@ -29,8 +29,8 @@ namespace TelmeRa.MasterOfDisguise
             AccessTools.FieldRefAccess<Character, ZNetView>("m_nview");
 
         private static readonly Dictionary<int, string> s_prefabNames = new Dictionary<int, string>();
-        private static readonly HarmonyLib.AccessTools.FieldRef<Character, Character.Faction> FactionField =
-            HarmonyLib.AccessTools.FieldRefAccess<Character, Character.Faction>("m_faction");
+        private static readonly AccessTools.FieldRef<Character, Character.Faction> FactionField =
+            AccessTools.FieldRefAccess<Character, Character.Faction>("m_faction");
 
         /// The character's ZDO, or null when it has no valid one.
         public static ZDO GetZDO(Character c)
@@ -104,7 +104,6 @@ namespace TelmeRa.MasterOfDisguise
             {
                 return false;
             }
-            // A creature that is already aggravated isn't fooled.
             var ai = creature.GetBaseAI();
             // Once a creature is aggravated, the disguise stops working on it.
             if (ai != null && ai.IsAggravated())
@@ -374,7 +373,7 @@ namespace TelmeRa.MasterOfDisguise
         /// trophy is still in the inventory.
         public static void LocalUpdate(Player player)
         {
-            var z = Disguise.GetZDO(player);
+            var z = GetZDO(player);
             if (z == null)
             {
                 return;
