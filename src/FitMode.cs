@@ -110,12 +110,11 @@ namespace TelmeRa.MasterOfDisguise
             // Scaled by unscaled time, so movement keeps its pace when game time is paused or
             // slowed. At 50 %, a 0.02 s frame gives k = 0.01, which is a 1.2 mm move.
             float k = Time.unscaledDeltaTime * SpeedPercent / 100f;
-            KeyboardShortcut boneKey = BoneKey;
-            if (boneKey.IsDown())
+            if (BoneKey.IsDown())
             {
                 // Cycles through every AttachPoint value and wraps back to the first after the
                 // last.
-                AttachPoint next = (AttachPoint)(((int)(f.Bone) + 1) % System.Enum.GetValues(typeof(AttachPoint)).Length);
+                AttachPoint next = (AttachPoint)(((int)f.Bone + 1) % System.Enum.GetValues(typeof(AttachPoint)).Length);
                 f = Fit.Default; // new bone: measure its own numbers rather than carry the old ones over
                 f.Bone = next;
             }
