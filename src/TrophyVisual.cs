@@ -288,8 +288,8 @@ namespace TelmeRa.MasterOfDisguise
             {
                 // Both measured in the prefab root's frame.
                 var root = prefab.transform;
-                float full = MeshExtent(root, root, null, null);
-                float worn = MeshExtent(root, attach, null, null);
+                float full = MeshExtent(root, root);
+                float worn = MeshExtent(root, attach);
                 // If either extent is close to zero, the ratio would be meaningless or would
                 // divide by zero, so the size is left as it is.
                 if (full <= 0.001f || worn <= 0.001f) return 1f;
@@ -308,7 +308,7 @@ namespace TelmeRa.MasterOfDisguise
 
         // The largest bounds extent of the active, enabled meshes under `under`, in `space`'s
         // frame scaled by its lossy scale.
-        static float MeshExtent(Transform space, Transform under, object unused, Transform skipUnder)
+        static float MeshExtent(Transform space, Transform under)
         {
             bool any = false;
             Bounds b = default;
