@@ -206,7 +206,7 @@ namespace TelmeRa.MasterOfDisguise
         private static void LogCoverage()
         {
             Dictionary<Character.Faction, List<string>> byFaction = new();
-            Dictionary<Character.Faction, HashSet<string>> faces = new();
+            Dictionary<Character.Faction, HashSet<string>> creaturesByFaction = new();
             foreach (TrophyInfo info in s_byTrophy.Values)
             {
                 // Boss trophies work by biome, not by faction, so they are not counted as covering
@@ -224,9 +224,9 @@ namespace TelmeRa.MasterOfDisguise
                     }
                     trophies.Add(info.TrophyName);
 
-                    if (!faces.TryGetValue(faction, out HashSet<string> creatures))
+                    if (!creaturesByFaction.TryGetValue(faction, out HashSet<string> creatures))
                     {
-                        faces[faction] = creatures = new HashSet<string>();
+                        creaturesByFaction[faction] = creatures = new HashSet<string>();
                     }
                     foreach (string creature in info.Creatures)
                     {
@@ -252,7 +252,7 @@ namespace TelmeRa.MasterOfDisguise
                 string text = $"Faction {kv.Key}{(alsoFools.Length > 0 ? " (also fools " + alsoFools + ")" : "")}: " +
                               $"worn as {(live.Count > 0 ? string.Join(", ", live) : "NOTHING")}" +
                               (skipped.Count > 0 ? " | skipped: " + string.Join(", ", skipped) : "") +
-                              $" | creatures: {string.Join(", ", faces[kv.Key])}";
+                              $" | creatures: {string.Join(", ", creaturesByFaction[kv.Key])}";
                 // Only factions with no wearable trophy are logged, as a warning. The text built
                 // for covered factions is not written anywhere.
                 if (live.Count == 0)
